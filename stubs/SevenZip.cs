@@ -39,7 +39,6 @@ namespace SevenZip
     public class SevenZipExtractor : IDisposable
     {
         private readonly string archivePath;
-        private SevenZipArchive archive;
 
         public event EventHandler<FileInfoEventArgs> FileExtractionStarted;
         public event EventHandler<ProgressEventArgs> Extracting;
@@ -67,19 +66,21 @@ namespace SevenZip
 
         private void Extract(string folder, Action<Action> raise)
         {
-            archive = SevenZipArchive.Open(archivePath);
-            var files = archive.Entries.Where(entry => !entry.IsDirectory).ToList();
-            long total = Math.Max(1, files.Sum(entry => Math.Max(1, entry.Size)));
-            long done = 0;
-            int percent = 0;
+            // The arguments of the file being extracted: Cancel set on them stops the run before
+            // the next file.
+            var started = new FileInfoEventArgs(null);
+            using (var archive = SevenZipArchive.Open(archivePath))
             using (var reader = archive.ExtractAllEntries())
             {
-                while (reader.MoveToNextEntry())
+                long total = Math.Max(1, archive.Entries.Where(entry => !entry.IsDirectory).Sum(entry => Math.Max(1, entry.Size)));
+                long done = 0;
+                int percent = 0;
+                while (!started.Cancel && reader.MoveToNextEntry())
                 {
                     if (reader.Entry.IsDirectory) continue;
-                    var started = new FileInfoEventArgs(reader.Entry.Key);
+                    started = new FileInfoEventArgs(reader.Entry.Key);
                     raise(() => FileExtractionStarted?.Invoke(this, started));
-                    if (started.Cancel) return;
+                    if (started.Cancel) break;
 
                     reader.WriteEntryToDirectory(folder, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                     done += Math.Max(1, reader.Entry.Size);
@@ -92,13 +93,13 @@ namespace SevenZip
                     }
                 }
             }
+            if (started.Cancel) return;
             raise(() => ExtractionFinished?.Invoke(this, EventArgs.Empty));
         }
 
+        /// <summary>The archive is already closed when a run ends.</summary>
         public void Dispose()
         {
-            archive?.Dispose();
-            archive = null;
         }
     }
 }
