@@ -436,10 +436,9 @@ namespace PrinoLin
             }
             else if (LocalData.LocalVersion != remote_version && isUpdateable)
             {
-                // A local version ahead of the server's is reset to 0 before asking for an update.
-                // If this value is saved, a later load of an updatable game will treat the game as
-                // not installed.
-                if (LocalData.LocalVersion > remote_version) { LocalData.LocalVersion = 0; }
+                // A local version ahead of the server's is reset to 1, the installed mark, before
+                // asking for an update.
+                if (LocalData.LocalVersion > remote_version) { LocalData.LocalVersion = 1; }
                 status = GameStatus.NeedUpdate;
             }
             else { status = GameStatus.Ready; }
@@ -550,7 +549,7 @@ namespace PrinoLin
         {
             try
             {
-                UpdateGUI(GameStatus.Ready); 
+                InstallGame();
             }
             catch (Exception e)
             {
@@ -563,7 +562,13 @@ namespace PrinoLin
         {
             try
             {
-                UpdateGUI(GameStatus.Installing);                
+                UpdateGUI(GameStatus.Installing);
+                DownloadBar = 0;
+                GameExtractor = new SevenZipExtractor(Path.Combine(LocalData.GamePath, TorrentManager.Torrent.Name));
+                GameExtractor.FileExtractionStarted += extr_FileExtractionStarted;
+                GameExtractor.Extracting += extr_Extracting;
+                GameExtractor.ExtractionFinished += extr_ExtractionFinished;
+                GameExtractor.BeginExtractArchive(LocalData.GamePath);
             }
             catch (Exception e)
             {
@@ -662,14 +667,16 @@ namespace PrinoLin
         }
         private CancellationTokenSource cts;
         /// <summary>
-        /// The working directory and the file name are the same path, GamePath combined with
-        /// folder, started through the shell's open verb.
+        /// Starts the executable that checkGameDir finds under GamePath\environment, with args,
+        /// in that folder, through the shell's open verb.
         /// </summary>
         public void Play()
         {
+            checkGameDir();
             Process cmd = new Process();
-            cmd.StartInfo.WorkingDirectory = Path.Combine(LocalData.GamePath, folder);
-            cmd.StartInfo.FileName = Path.Combine(LocalData.GamePath, folder);
+            cmd.StartInfo.WorkingDirectory = Path.Combine(LocalData.GamePath, environment);
+            cmd.StartInfo.FileName = Path.Combine(LocalData.GamePath, environment, exe);
+            cmd.StartInfo.Arguments = args;
             cmd.StartInfo.Verb = "open";
             cmd.Start();
         }
@@ -814,7 +821,7 @@ namespace PrinoLin
                         break;
                     case MonoTorrent.Common.TorrentState.Seeding:
                         // Seeding with an incomplete torrent is left as it is. Once complete, the
-                        // torrent is removed from the engine and the game is marked Ready.
+                        // torrent is removed from the engine and the game is extracted.
                         if (TorrentManager.Complete == true)
                         {
                             TorrentEngine.RemoveTorrent(TorrentManager);
