@@ -108,14 +108,14 @@ namespace MonoTorrent.Client
         public TorrentManager(Torrent torrent, string savePath)
         {
             Torrent = torrent;
-            SavePath = savePath;
+            this.savePath = savePath;
             State = TorrentState.Stopped;
             Monitor = new ConnectionMonitor();
         }
 
         public Torrent Torrent { get; private set; }
 
-        public string SavePath { get; private set; }
+        private readonly string savePath;
 
         public TorrentState State { get; private set; }
 
@@ -167,10 +167,10 @@ namespace MonoTorrent.Client
                 if (url == null) throw new InvalidOperationException("The torrent has no web seed");
                 if (url.EndsWith("/")) url += Uri.EscapeDataString(Torrent.Name);
 
-                Directory.CreateDirectory(SavePath);
+                Directory.CreateDirectory(savePath);
                 using (var client = new WebClient())
                 using (Stream input = client.OpenRead(url))
-                using (Stream output = File.Create(Path.Combine(SavePath, Torrent.Name)))
+                using (Stream output = File.Create(Path.Combine(savePath, Torrent.Name)))
                 {
                     var buffer = new byte[81920];
                     long received = 0, windowBytes = 0;

@@ -11,26 +11,16 @@ namespace SevenZip
 {
     public class FileInfoEventArgs : EventArgs
     {
-        public FileInfoEventArgs(string fileName)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; private set; }
-
         /// <summary>Set to true to stop before the next file.</summary>
         public bool Cancel { get; set; }
     }
 
     public class ProgressEventArgs : EventArgs
     {
-        public ProgressEventArgs(int percentDone, int percentDelta)
+        public ProgressEventArgs(int percentDelta)
         {
-            PercentDone = percentDone;
             PercentDelta = percentDelta;
         }
-
-        public int PercentDone { get; private set; }
 
         /// <summary>Growth in whole percent since the last event.</summary>
         public int PercentDelta { get; private set; }
@@ -68,7 +58,7 @@ namespace SevenZip
         {
             // The arguments of the file being extracted: Cancel set on them stops the run before
             // the next file.
-            var started = new FileInfoEventArgs(null);
+            var started = new FileInfoEventArgs();
             using (var archive = SevenZipArchive.Open(archivePath))
             using (var reader = archive.ExtractAllEntries())
             {
@@ -78,7 +68,7 @@ namespace SevenZip
                 while (!started.Cancel && reader.MoveToNextEntry())
                 {
                     if (reader.Entry.IsDirectory) continue;
-                    started = new FileInfoEventArgs(reader.Entry.Key);
+                    started = new FileInfoEventArgs();
                     raise(() => FileExtractionStarted?.Invoke(this, started));
                     if (started.Cancel) break;
 
@@ -87,7 +77,7 @@ namespace SevenZip
                     int now = (int)(done * 100 / total);
                     if (now > percent)
                     {
-                        var progress = new ProgressEventArgs(now, now - percent);
+                        var progress = new ProgressEventArgs(now - percent);
                         percent = now;
                         raise(() => Extracting?.Invoke(this, progress));
                     }
