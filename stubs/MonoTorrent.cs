@@ -104,6 +104,7 @@ namespace MonoTorrent.Client
         private readonly ManualResetEvent running = new ManualResetEvent(true);
         private volatile bool stopped;
         private Thread worker;
+        private readonly string savePath;
 
         public TorrentManager(Torrent torrent, string savePath)
         {
@@ -114,8 +115,6 @@ namespace MonoTorrent.Client
         }
 
         public Torrent Torrent { get; private set; }
-
-        private readonly string savePath;
 
         public TorrentState State { get; private set; }
 
@@ -135,7 +134,7 @@ namespace MonoTorrent.Client
                 running.Set();
                 return;
             }
-            if (worker != null && worker.IsAlive) return;
+            if (Complete || (worker != null && worker.IsAlive)) return;
             stopped = false;
             running.Set();
             State = TorrentState.Downloading;
