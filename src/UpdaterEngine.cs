@@ -45,7 +45,7 @@ namespace PrinoLin
                 var stale = new List<XmlElement>();
                 for (int i = 0; i < files.Count; i++)
                 {
-                    Stop(token);
+                    ThrowIfCancelled(token);
                     if (IsStale(files[i], doFullCheck)) stale.Add(files[i]);
                     Status.CheckProgress = (i + 1) * 100 / files.Count;
                 }
@@ -66,7 +66,7 @@ namespace PrinoLin
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            Stop(token);
+                            ThrowIfCancelled(token);
                             output.Write(buffer, 0, read);
                             done += read;
                             Status.DownloadProgress = (int)Math.Min(100, done * 100 / total);
@@ -87,7 +87,7 @@ namespace PrinoLin
             }
         }
 
-        private void Stop(CancellationToken token)
+        private void ThrowIfCancelled(CancellationToken token)
         {
             if (cancelled) throw new OperationCanceledException();
             token.ThrowIfCancellationRequested();
