@@ -376,7 +376,7 @@ namespace PrinoLin
                 Theme.AccentColorLight = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentLight"].Value);
                 Theme.AccentColorDark = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentDark"].Value);
                 Theme.AccentBackground = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentBackground"].Value);
-                this.settings = data.Attributes["settings"].Value.Split(',');
+                this.settings = data.Attributes["settings"].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 this.ShowSettigButton = this.settings.Length > 0 ? true : false;
                 this.args = data.Attributes["args"].Value;
 
@@ -776,7 +776,7 @@ namespace PrinoLin
                     // Both an aborted run and a failed run end in UpdateError, which enables the
                     // update button again so the user can retry.
                     case UpdateStatus.task.aborted:
-                        DownloadInfo = "Updating Complete       ";
+                        DownloadInfo = "Update cancelled       ";
                         UpdateGUI(GameStatus.UpdateError);
                         break;
                     case UpdateStatus.task.error:
