@@ -324,7 +324,7 @@ namespace PrinoLin
         private bool _CancelUpdateVisible;
         private bool _UpdateEnable = true;
         private bool _InstallEnable = true;
-        private bool ShowSettigButton;
+        private bool ShowSettingsButton;
         private bool _SettingsVisible;
         private bool _ResumeTorrentVisible;
         private bool _PauseTorrentVisible;
@@ -377,7 +377,7 @@ namespace PrinoLin
                 Theme.AccentColorDark = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentDark"].Value);
                 Theme.AccentBackground = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentBackground"].Value);
                 this.settings = data.Attributes["settings"].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                this.ShowSettigButton = this.settings.Length > 0 ? true : false;
+                this.ShowSettingsButton = this.settings.Length > 0 ? true : false;
                 this.args = data.Attributes["args"].Value;
 
                 this.icon = Utils.DownloadResource(Path.Combine("https://www.gameportal.example/app123456/games/", tag, "images", data.Attributes["icon"].Value));
@@ -1014,7 +1014,7 @@ namespace PrinoLin
                     PlayButtonVisible = true;
                     // The full check is offered only when the updater is available.
                     FullCheckVisible = this.isUpdateable;
-                    SettingsVisible = this.ShowSettigButton;
+                    SettingsVisible = this.ShowSettingsButton;
                     
                     InstallGuideTextVisible = true;
                     DownloadGuideTextVisible = false;
