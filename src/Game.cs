@@ -377,7 +377,7 @@ namespace PrinoLin
                 Theme.AccentColorDark = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentDark"].Value);
                 Theme.AccentBackground = (Color)ColorConverter.ConvertFromString(data.Attributes["AccentBackground"].Value);
                 this.settings = data.Attributes["settings"].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                this.ShowSettingsButton = this.settings.Length > 0 ? true : false;
+                this.ShowSettingsButton = this.settings.Length > 0;
                 this.args = data.Attributes["args"].Value;
 
                 this.icon = Utils.DownloadResource(Path.Combine("https://www.gameportal.example/app123456/games/", tag, "images", data.Attributes["icon"].Value));
@@ -822,7 +822,7 @@ namespace PrinoLin
                     case MonoTorrent.Common.TorrentState.Seeding:
                         // Seeding with an incomplete torrent is left as it is. Once complete, the
                         // torrent is removed from the engine and the game is extracted.
-                        if (TorrentManager.Complete == true)
+                        if (TorrentManager.Complete)
                         {
                             TorrentEngine.RemoveTorrent(TorrentManager);
                             GameDownloaded();

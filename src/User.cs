@@ -91,8 +91,7 @@ namespace PrinoLin
             }
             catch (System.Exception err)
             {
-                string error = "Login Error";
-                Utils.LogException(err, error);
+                Utils.LogException(err, "Login Error");
                 this.Logged = false;
                 return true;
             }

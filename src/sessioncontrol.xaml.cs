@@ -17,8 +17,7 @@ namespace PrinoLin
         {
             // Both the button and the menu entry route here; the cast throws if the application's
             // main window is not a MainWindow.
-            var MainWindowObj = (MainWindow)Application.Current.MainWindow;
-            MainWindowObj.Logout();
+            ((MainWindow)Application.Current.MainWindow).Logout();
         }
     }
 }
