@@ -19,7 +19,7 @@ namespace PrinoLin
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        static bool UseEncryptation = true;
+        static bool UseEncryption = true;
 
         XmlDocument xml = new XmlDocument();
 
@@ -38,7 +38,7 @@ namespace PrinoLin
         {
             var crypto = Password;
 
-            if (UseEncryptation && Password.Length > 0)
+            if (UseEncryption && Password.Length > 0)
             {
                 crypto = System.Convert.ToBase64String(ProtectedData.Protect(Utils.StrToByte(Password), null, DataProtectionScope.CurrentUser));
             }
@@ -61,7 +61,7 @@ namespace PrinoLin
             Username = Properties.Settings.Default.Username;
             Password = Properties.Settings.Default.Password;
 
-            if (Password.Length > 0 && UseEncryptation)
+            if (Password.Length > 0 && UseEncryption)
             {
                 Password = Utils.ByteToStr(ProtectedData.Unprotect(System.Convert.FromBase64String(Password), null, DataProtectionScope.CurrentUser));
             }
