@@ -364,7 +364,7 @@ namespace PrinoLin
                 // fetch has succeeded.
                 isUpdateable = false;
 
-                // Lets Load our blandes from xml
+                // Load the game values from the xml
                 this.id = int.Parse(data.Attributes["id"].Value);
                 this.name = data.Attributes["name"].Value;
                 this.tag = data.Attributes["tag"].Value;
